@@ -18,6 +18,8 @@ using SharpCompress.Archives.Tar;
 
 namespace Common
 {
+    public delegate void OnSharpCompressExtract(long progressSize, long allSize, int progress);
+
     public class SharpCompressHelper
     {
         /// <summary>

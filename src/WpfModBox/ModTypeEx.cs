@@ -58,7 +58,7 @@ namespace WpfModBox
         /// <summary>
         /// The match ignores case. An unknown or null code gives NULL.
         /// </summary>
-        public static ModType ToModType(string weaponCode)
+        public static ModType ToModType(this string weaponCode)
         {
             for (int i = 0; i < PreNames.Length; i++)
             {

@@ -39,7 +39,7 @@ namespace MHW.Mod {
                 if (Equips.TryGetValue(id, out string name)) {
                     return name;
                 }
-            } else if (type != ModType.Unkown) {
+            } else if (type != ModType.NULL) {
                 var models = GetModels(type);
                 if (models != null && models.TryGetValue(id, out string name)) {
                     return name;

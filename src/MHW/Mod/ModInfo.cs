@@ -523,7 +523,7 @@ namespace MHW.Mod
                         if (path.StartsWith(wPrefix + code + "/bs_" + code, StringComparison.OrdinalIgnoreCase))
                         {
                             ModType type = code.ToModType();
-                            if (type == ModType.Unknow)
+                            if (type == ModType.NULL)
                             {
                                 break;
                             }
@@ -540,7 +540,7 @@ namespace MHW.Mod
                         if (path.StartsWith(wPrefix + code + "/" + code, StringComparison.OrdinalIgnoreCase))
                         {
                             ModType type = code.ToModType();
-                            if (type == ModType.Unknow)
+                            if (type == ModType.NULL)
                             {
                                 break;
                             }

@@ -214,7 +214,8 @@ namespace MHW.Mod {
                     if (src != dst) {
                         if(file.EndsWith(".mrl3")) {
                             ModMrl3 mrl3 = new ModMrl3();
-                            mrl3.Read(src);
+                            PathEx.MoveFile(src, dst);
+                            mrl3.Read(dst);
                             for (int i= 0; i< mrl3.Count;i++) {
                                 var item = mrl3.Items[i];
                                 mrl3.SetItem(i, item?.Replace(model.srcModel, model.dstModel));

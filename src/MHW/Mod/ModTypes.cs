@@ -49,7 +49,7 @@ namespace MHW.Mod {
             if (String.IsNullOrEmpty(this.Destination)) {
                 dstFile = Path.Combine(dataDir, Path.GetFileName(src));
             } else {
-                dstFile = Path.Combine(dataDir, this.Destination);
+                dstFile = Path.Combine(dataDir, this.Destination.TrimStart('/', '\\'));
             }
             if (!IsInsideDir(dataDir, dstFile)) {
                 return false;

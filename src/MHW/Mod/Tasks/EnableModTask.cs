@@ -40,6 +40,10 @@ namespace MHW.Mod.Tasks
             //同启用MOD的话，先将交叉的禁用再启用
             //同禁用MOD的话，先禁用本MOD，再启用交叉的MOD
             var mods = modManager.FindSameMods(Mod, true, true);
+            if (!EnableMod && mods.Remove(Mod))
+            {
+                mods.Insert(0, Mod);
+            }
             var all = mods.Count + 2;
             var gamedir = modManager.GetGamePath();
             foreach (var mod in mods)
