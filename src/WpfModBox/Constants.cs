@@ -8,6 +8,7 @@ namespace WpfModBox
     {
         public const string KEY_GAME_PATH = "gamepath";
         public const string KEY_SAVE_PATH = "savepath";
+        public const string KEY_ONLINE_URL = "onlineurl";
         public const string META_FILE = "meta.ini";
         public const string MOD_DIR = "nativePC";
         public const string MOD_DATA = "files";

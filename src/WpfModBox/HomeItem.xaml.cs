@@ -9,7 +9,7 @@ namespace WpfModBox
     /// <summary>
     /// The handler receives the tile that was clicked.
     /// </summary>
-    public delegate void OnViewClick(HomeItem item);
+    public delegate void OnViewClick(UIElement view);
     public partial class HomeItem : UserControl
     {
         public event OnViewClick OnClick;

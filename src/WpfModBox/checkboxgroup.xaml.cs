@@ -7,6 +7,10 @@ using System.Windows.Controls.Primitives;
 
 namespace WpfModBox
 {
+    public delegate void OnGroupCheck(CheckBoxGroup group, int index, ToggleButton view);
+    public delegate void OnGroupClick(CheckBoxGroup group, int index, ToggleButton view);
+    public delegate void OnGroupEnableChanged(CheckBoxGroup group, int index, ToggleButton view);
+
     /// <summary>
     /// checkboxgroup.xaml 的交互逻辑
     /// </summary>

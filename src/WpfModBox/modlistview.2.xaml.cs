@@ -2,6 +2,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using MHW.Mod;
 namespace WpfModBox {
+    public delegate void OnPageClick(int page);
+
     public partial class Pager:UserControl {
         /// <summary>
         /// Shows up to ten numbered page buttons near the current page. OnPageClick carries the

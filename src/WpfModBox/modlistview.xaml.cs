@@ -4,6 +4,10 @@ using System.Linq;
 using System.Windows.Controls;
 using MHW.Mod;
 namespace WpfModBox {
+    public delegate void OnSelectedChanged(ModItemView item);
+    public delegate void OnContextMenuClick(System.Windows.UIElement view, MenuItem item);
+    public delegate void OnItemViewClick(System.Windows.UIElement parent, System.Windows.UIElement view);
+
     public partial class ModListView : UserControl {
         /// <summary>
         /// Must be assigned before Mods: new item views are built with it, and moves save through
