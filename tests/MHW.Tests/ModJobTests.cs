@@ -86,6 +86,23 @@ namespace MHW.Tests
         }
 
         [Fact]
+        public void ReinstallKeepsTheModAndReplacesItsFiles()
+        {
+            string zip = MakeZip("r.zip", "nativePC/new.dat", "new");
+            ModInfo mod = Install(zip);
+            File.WriteAllText(ModFile(mod, "nativePC/stale.dat"), "stale");
+            var (config, _) = Run(new ParseModTask(Manager, mod.InstallFile));
+
+            var (installed, error) = Run(new InstallModTask(Manager, config, Manager.GetModById(mod.Id), true));
+
+            Assert.True(installed, error);
+            Assert.Equal(80001, mod.Id);
+            Assert.Equal(1, Manager.GetModCount());
+            Assert.True(File.Exists(ModFile(mod, "nativePC/new.dat")));
+            Assert.False(File.Exists(ModFile(mod, "nativePC/stale.dat")));
+        }
+
+        [Fact]
         public void LoadsInstalledModsInTheirOrder()
         {
             var second = new ModInfo() { Id = 80002, ModuleName = "second", Index = 2 };
