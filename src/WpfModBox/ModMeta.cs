@@ -414,6 +414,7 @@ namespace WpfModBox
             config.Version = Version;
             config.Author = Author;
             config.Description = Desc;
+            config.InstallFile = InstallSource;
             config.RequiredInstallFiles = new List<MHW.Mod.IFileItem>()
             {
                 new MHW.Mod.ModFolderItem()

@@ -86,6 +86,28 @@ namespace MHW.Tests
         }
 
         [Fact]
+        public void ManualInstallInstallsOnlyTheCheckedFilesUnderTheMarkedDataRoot()
+        {
+            string zip = MakeZip("manual.zip",
+                "Pack/readme.txt", "read me",
+                "Pack/nativePC/em/a.dat", "A",
+                "Pack/nativePC/em/b.dat", "B");
+            var (config, parseError) = Run(new ParseModTask(Manager, zip));
+            Assert.True(config != null, parseError);
+            var info = new ModInfo(config);
+            // What InstallStepView.Make builds when only a.dat is checked under the marked
+            // "Pack/nativePC": the root "Pack" is stripped from the destination.
+            info.ChooseFiles = new List<IFileItem>() { new ModFileItem() { Source = "Pack/nativePC/em/a.dat", Destination = "nativePC/em/a.dat" } };
+
+            var (installed, error) = Run(new InstallModTask(Manager, config, info, false));
+
+            Assert.True(installed, error);
+            Assert.Equal("A", File.ReadAllText(ModFile(info, "nativePC/em/a.dat")));
+            Assert.Equal(new List<string>() { "nativePC/em/a.dat" }, info.Files);
+            Assert.Equal(new List<string>() { "Pack/nativePC/em/a.dat" }, info.InstallFiles);
+        }
+
+        [Fact]
         public void ReinstallKeepsTheModAndReplacesItsFiles()
         {
             string zip = MakeZip("r.zip", "nativePC/new.dat", "new");
@@ -129,6 +151,8 @@ namespace MHW.Tests
             Directory.CreateDirectory(Path.Combine(oldDir, "nativePC"));
             File.WriteAllText(Path.Combine(oldDir, "nativePC", "x.dat"), "old");
             new ModMeta() { Title = "Old Mod", ZipPath = "nativePC", Version = "2.0" }.Write(Path.Combine(oldDir, "meta.ini"));
+            string source = Path.Combine(oldDir, "src.zip");
+            File.WriteAllText(source, "archive");
             File.WriteAllLines(Path.Combine(Manager.ModDir, "modlist.txt"), new[] { "Old Mod", "Missing Mod" }, Encoding.UTF8);
 
             var (mods, error) = Run(new LoadModTask(Manager));
@@ -138,6 +162,7 @@ namespace MHW.Tests
             Assert.Equal(80001, mod.Id);
             Assert.Equal("Old Mod", mod.ModuleName);
             Assert.Equal("2.0", mod.Version);
+            Assert.Equal(source, mod.InstallFile);
             Assert.Equal("old", File.ReadAllText(ModFile(mod, "nativePC/x.dat")));
             Assert.Equal("Old Mod", ModInfo.Read(Path.Combine(Manager.GetModInstallDir(80001), ModInfo.XML_NAME)).ModuleName);
             Assert.True(File.Exists(Path.Combine(Manager.ModDir, "modlist.txt.bak")));
@@ -165,6 +190,22 @@ namespace MHW.Tests
             Run(new EnableModTask(Manager, a, false));
             Assert.False(File.Exists(common));
             Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(GameDir, "nativePC")));
+        }
+
+        [Fact]
+        public void CheckAllCopiesBackTheFilesOfEnabledModsOnly()
+        {
+            ModInfo on = Install(MakeZip("on.zip", "nativePC/on.dat", "on"));
+            Install(MakeZip("off.zip", "nativePC/off.dat", "off"));
+            Run(new EnableModTask(Manager, on, true));
+            string onFile = Path.Combine(GameDir, "nativePC", "on.dat");
+            File.Delete(onFile);
+
+            var (_, error) = Run(new EnableModTask(Manager, null, true));
+
+            Assert.Null(error);
+            Assert.Equal("on", File.ReadAllText(onFile));
+            Assert.False(File.Exists(Path.Combine(GameDir, "nativePC", "off.dat")));
         }
 
         [Fact]
