@@ -100,20 +100,27 @@ namespace Common
                 long all = 0;
                 if (extract != null)
                 {
-                    FileInfo fileInfo = new FileInfo(file);
-                    // The total is the compressed archive size on disk, e.g. 512 bytes transferred
-                    // of a 1024-byte file reports 50.
-                    all = fileInfo.Length;
+                    // The total is the unpacked size of all entries, e.g. 512 bytes written of
+                    // 1024 reports 50.
+                    all = archive.TotalUncompressSize;
                 }
-                // Captured by the progress handler, so it accumulates across all entries.
-                long current = 0;
+                // Captured by the progress handler: the bytes of the entries before the current
+                // one, and of all entries so far.
+                long done = 0, current = 0;
+                IEntry entry = null;
                 using (var reader = archive.ExtractAllEntries())
                 {
                     if (extract != null)
                     {
                         reader.EntryExtractionProgress += (sender, e) =>
                         {
-                            current += e.ReaderProgress.BytesTransferred;
+                            // BytesTransferred counts from the start of each entry.
+                            if (e.Item != entry)
+                            {
+                                entry = e.Item;
+                                done = current;
+                            }
+                            current = done + e.ReaderProgress.BytesTransferred;
                             extract(current, all, (int)Math.Round(current * 100f / all));
                         };
                     }
@@ -137,18 +144,22 @@ namespace Common
                 long all = 0;
                 if (extract != null)
                 {
-                    FileInfo fileInfo = new FileInfo(file);
-
-                    all = fileInfo.Length;
+                    all = archive.TotalUncompressSize;
                 }
-                long current = 0;
+                long done = 0, current = 0;
+                IEntry entry = null;
                 using (var reader = archive.ExtractAllEntries())
                 {
                     if (extract != null)
                     {
                         reader.EntryExtractionProgress += (sender, e) =>
                         {
-                            current += e.ReaderProgress.BytesTransferred;
+                            if (e.Item != entry)
+                            {
+                                entry = e.Item;
+                                done = current;
+                            }
+                            current = done + e.ReaderProgress.BytesTransferred;
                             extract(current, all, (int)Math.Round(current * 100f / all));
                         };
                     }
@@ -172,18 +183,22 @@ namespace Common
                 long all = 0;
                 if (extract != null)
                 {
-                    FileInfo fileInfo = new FileInfo(file);
-
-                    all = fileInfo.Length;
+                    all = archive.TotalUncompressSize;
                 }
-                long current = 0;
+                long done = 0, current = 0;
+                IEntry entry = null;
                 using (var reader = archive.ExtractAllEntries())
                 {
                     if (extract != null)
                     {
                         reader.EntryExtractionProgress += (sender, e) =>
                         {
-                            current += e.ReaderProgress.BytesTransferred;
+                            if (e.Item != entry)
+                            {
+                                entry = e.Item;
+                                done = current;
+                            }
+                            current = done + e.ReaderProgress.BytesTransferred;
                             extract(current, all, (int)Math.Round(current * 100f / all));
                         };
                     }

@@ -7,7 +7,7 @@ using System.Windows.Media;
 namespace WpfModBox
 {
     /// <summary>
-    /// The handler receives the tile that was clicked.
+    /// The handler receives the view that was clicked.
     /// </summary>
     public delegate void OnViewClick(UIElement view);
     public partial class HomeItem : UserControl

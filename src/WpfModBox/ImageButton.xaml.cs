@@ -214,12 +214,12 @@ namespace WpfModBox {
     }
 
     /// <summary>
-    /// Priority is pressed, then hover, then normal. Each branch applies only when its image is
-    /// set; otherwise the current source stays.
+    /// Priority is disabled, then pressed, then hover, then normal. Each branch applies only when
+    /// its image is set; otherwise the current source stays.
     /// </summary>
     private void ChangeImage() {
       if (!Enable && DisableImage != null) img1.Source = DisableImage;
-      if (_IsPressed && PressedImage != null) {
+      else if (_IsPressed && PressedImage != null) {
         img1.Source = PressedImage;
       }
       else if (_IsHover && HoverImage != null) {
@@ -235,7 +235,7 @@ namespace WpfModBox {
     /// </summary>
     private void ChangeTextColor() {
       if (!Enable && DisableColor != null) text1.Foreground = DisableColor;
-      if (_IsPressed && TextPressedColor != null) {
+      else if (_IsPressed && TextPressedColor != null) {
         text1.Foreground = TextPressedColor;
       }
       else if (EnableHover && _IsHover && TextHoverColor != null) {

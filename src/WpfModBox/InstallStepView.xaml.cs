@@ -428,6 +428,7 @@ namespace WpfModBox
                     if (UpStep == null)
                     {
                         UpStep = null;
+                        CurStep = null;
                         UpdateUI();
                         return;
                     }

@@ -132,6 +132,11 @@ namespace WpfModBox
         /// </summary>
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
+            if (string.IsNullOrEmpty(SelectFile))
+            {
+                MessageBoxEx.Show("请选择一个存档");
+                return;
+            }
             if (MessageBoxResult.Yes == MessageBoxEx.Show("当前存档位置：" + SavePath, "是否还原存档【" + System.IO.Path.GetFileNameWithoutExtension(SelectFile) + "】", MessageBoxButton.YesNo))
             {
                 base.DialogResult = true;
@@ -160,6 +165,7 @@ namespace WpfModBox
                 try
                 {
                     PathEx.DeleteFile(SelectFile);
+                    SelectFile = null;
                     LoadFiles();
                 }
                 catch { MessageBoxEx.Show("删除失败"); }

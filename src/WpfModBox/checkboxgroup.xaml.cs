@@ -165,6 +165,11 @@ namespace WpfModBox
             view.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
             view.Margin = new System.Windows.Thickness(3, 3, 3, 3);
             view.Content = item.ToString();
+            // A control reused at index i already has its handlers.
+            if (i < currentCount && list.Children[i] == view)
+            {
+                return view;
+            }
             view.Checked += delegate (object sender, RoutedEventArgs e)
             {
                 // i is captured per call, so each handler reports the index this control was added

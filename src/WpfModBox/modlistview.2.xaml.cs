@@ -50,9 +50,10 @@ namespace WpfModBox {
             this.curPage = cur;
             int begin;
             // Sliding window that normally starts four pages before the current one: page 12 of 30
-            // shows 8 to 17. Near the start it clamps, so page 3 shows 1 to 10.
+            // shows 8 to 17. Near the start it clamps, so page 3 shows 1 to 10, and near the end
+            // it shows the last ten, so page 26 of 30 shows 21 to 30.
             if (DynamicPage){
-                 begin = MaxPage-curPage < 5 ? GetPage(curPage - 10 + 1) : GetPage(curPage - 5 + 1);
+                 begin = MaxPage-curPage < 5 ? GetPage(MaxPage - 10 + 1) : GetPage(curPage - 5 + 1);
             }else {
                  // Fixed blocks of ten, where a multiple of ten ends its block: page 20 shows 11
                  // to 20, and page 25 of 30 shows 21 to 30. A short block after the first is

@@ -166,6 +166,7 @@ namespace WpfModBox {
             topItem.Mod = tempMod;
             modManager.Save(curItem.Mod);
             modManager.Save(topItem.Mod);
+            _Mods.Sort((ModInfo o1, ModInfo o2) => { return o1.Index - o2.Index; });
             // Rows are taken as 40 pixels high. A row above the viewport is scrolled to 192 pixels
             // below the top: index 10 gives 360, so an offset of 400 becomes 168.
             int top = 40 * (index - 1);

@@ -44,10 +44,16 @@ namespace MHW.Tests
             string temp = Path.Combine(Root, "temp", "single");
             Directory.CreateDirectory(temp);
             File.WriteAllText(Path.Combine(temp, "1.text"), "text");
+            Directory.CreateDirectory(Path.Combine(temp, "nativePC", "em"));
+            File.WriteAllText(Path.Combine(temp, "nativePC", "em", "3.text"), "same place");
+            File.WriteAllText(Path.Combine(Root, "temp", "other.text"), "other");
             var config = new ModConfig()
             {
                 TempDir = temp,
-                RequiredInstallFiles = new List<IFileItem>() { new ModFileItem() { Source = "1.text", Destination = "/nativePC/wp/1/2.text" } }
+                RequiredInstallFiles = new List<IFileItem>() {
+                    new ModFileItem() { Source = "1.text", Destination = "/nativePC/wp/1/2.text" },
+                    new ModFileItem() { Source = "nativePC/em/3.text" },
+                    new ModFileItem() { Source = "../other.text", Destination = "nativePC/other.text" } }
             };
             var info = new ModInfo(config);
 
@@ -55,7 +61,11 @@ namespace MHW.Tests
 
             Assert.True(installed, error);
             Assert.Equal("text", File.ReadAllText(ModFile(info, "nativePC/wp/1/2.text")));
-            Assert.Equal(new List<string>() { "1.text" }, info.InstallFiles);
+            // With no destination a file keeps the place it has in the archive.
+            Assert.Equal("same place", File.ReadAllText(ModFile(info, "nativePC/em/3.text")));
+            // A source outside the unpacked archive is not taken.
+            Assert.Equal("other", File.ReadAllText(Path.Combine(Root, "temp", "other.text")));
+            Assert.Equal(new List<string>() { "1.text", "nativePC/em/3.text" }, info.InstallFiles);
         }
 
         [Fact]
@@ -176,10 +186,12 @@ namespace MHW.Tests
             ModInfo b = Install(MakeZip("b.zip", "nativePC/common.dat", "B"));
             string common = Path.Combine(GameDir, "nativePC", "common.dat");
 
-            Run(new EnableModTask(Manager, a, true));
+            var (count, _) = Run(new EnableModTask(Manager, a, true));
+            Assert.Equal(1, count);
             Assert.Equal("A", File.ReadAllText(common));
             Run(new EnableModTask(Manager, b, true));
             Assert.Equal("B", File.ReadAllText(common));
+            Assert.Equal(new[] { a }, Manager.FindSameMods(b, false, true));
 
             var (_, error) = Run(new EnableModTask(Manager, b, false));
 
@@ -279,7 +291,7 @@ namespace MHW.Tests
         {
             string saves = Path.Combine(Root, "steam", "remote");
             Directory.CreateDirectory(Path.Combine(saves, "sub"));
-            File.WriteAllText(Path.Combine(saves, "SAVEDATA1000"), "save");
+            File.WriteAllText(Path.Combine(saves, "SAVEDATA1000"), new string('s', 300000));
             File.WriteAllText(Path.Combine(saves, "sub", "other"), "other");
             string zip = PathEx.GetFullPath("./Saves/" + PathEx.WrapperName("2026/12/13 17:00:00", '-') + ".zip");
 
@@ -288,8 +300,12 @@ namespace MHW.Tests
             Directory.Delete(saves, true);
             PathEx.mkdirs(saves);
 
-            Assert.True(SharpCompressHelper.unZip(zip, saves, true, null));
-            Assert.Equal("save", File.ReadAllText(Path.Combine(saves, "SAVEDATA1000")));
+            var progress = new List<int>();
+            Assert.True(SharpCompressHelper.unZip(zip, saves, true, (done, all, percent) => progress.Add(percent)));
+            Assert.Equal(300000, File.ReadAllText(Path.Combine(saves, "SAVEDATA1000")).Length);
+            // The large file reports several times; the percentage climbs to 100 and no further.
+            Assert.Equal(100, progress.Last());
+            Assert.Equal(progress.OrderBy(p => p), progress);
             Assert.Equal("other", File.ReadAllText(Path.Combine(saves, "sub", "other")));
         }
 

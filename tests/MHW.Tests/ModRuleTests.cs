@@ -106,6 +106,9 @@ namespace MHW.Tests
             Assert.False(required.IsRequiredEnable());
             Assert.False(required.GetOrCreateState(hair[1].Plugins[1]).Enable);
             Assert.True(info.GetGroupSetting(hair[3]).GetOrCreateState(hair[3].Plugins[1]).Enable);
+            // The same holds for the plugins listed before the required one.
+            var late = new PluginGroup() { Name = "late", Type = SelectType.SelectAny, Plugins = new ModPlugins() { Items = new List<ModPlugin>() { hair[1].Plugins[1], hair[1].Plugins[0] } } };
+            Assert.Equal(new[] { false, true }, info.GetGroupSetting(late).Plugins.Select(p => p.Enable));
             // Select all: every plugin on and fixed.
             var all = new PluginGroup() { Name = "all", Type = SelectType.SelectAll, Plugins = hair[2].Plugins };
             Assert.All(info.GetGroupSetting(all).Plugins, p => Assert.True(p.State == FlagState.On && !p.Enable));
@@ -142,6 +145,12 @@ namespace MHW.Tests
 
             Assert.False(info.IsDependencyEnable(faceStep.Visible));
             Assert.DoesNotContain(pattern.Files[1], info.GetFiles(config));
+
+            // A plugin that is off keeps the value that a chosen plugin gave the same flag.
+            var on = new ModPlugin() { Name = "on", ConditionFlags = new List<ConditionalFlag>() { new ConditionalFlag("F", FlagState.On) }, TypeDescriptor = new List<TypeDescriptor>() { new TypeDescriptor(PluginType.Recommended) } };
+            var off = new ModPlugin() { Name = "off", ConditionFlags = new List<ConditionalFlag>() { new ConditionalFlag("F", FlagState.Off) } };
+            info.GetGroupSetting(new PluginGroup() { Name = "flags", Type = SelectType.SelectAny, Plugins = new ModPlugins() { Items = new List<ModPlugin>() { on, off } } });
+            Assert.True(info.IsDependencyEnable(new List<FlagDependency>() { new FlagDependency("F", FlagState.On) }));
         }
 
         private static FlagState[] State(ModInfo info, PluginGroup group)

@@ -42,9 +42,6 @@ namespace MHW.Mod
             {
                 foreach (var item in group.Plugins.Items)
                 {
-                    // Required is set partway through this loop, and Enable is computed when each
-                    // state is created. So only plugins after the Required one see it when their
-                    // Enable is decided.
                     var state= this.GetOrCreateState(item);
                     if (item.IsPluginType(PluginType.Required)) {
                         Required = state.Name;
@@ -66,6 +63,15 @@ namespace MHW.Mod
                     }
                     if(!hasOne && Plugins.Count>0)
                     Plugins[0].State = FlagState.On;
+                }
+
+                // Plugins listed before the Required one were created before it was known.
+                foreach (var state in Plugins)
+                {
+                    if (Required != null && state.Name != Required && !this.IsRequiredEnable())
+                    {
+                        state.Enable = false;
+                    }
                 }
             }
         }

@@ -216,7 +216,11 @@ namespace MHW.Mod
             {
                 foreach (var flag in plugin.ConditionFlags)
                 {
-                    RemoveConditionalFlag(flag.Name);
+                    //另一个组件设为别的值时保留
+                    if (GetConditionalFlag(flag.Name)?.Value == flag.Value)
+                    {
+                        RemoveConditionalFlag(flag.Name);
+                    }
                 }
             }
         }

@@ -26,7 +26,6 @@ namespace MHW.Mod {
             TempDir = PathEx.GetFullPath(tempdir);
             
             ModMap = new Dictionary<int, ModInfo>();
-            TempDir = PathEx.GetFullPath("./temp");
             Data = new ModDatas();
             Data.LoadFiles();
         }
@@ -122,8 +121,10 @@ namespace MHW.Mod {
         }
 
         public void MakeId(ModInfo mod) {
-            mod.Id = FindMaxIdLocked() + 1;
-            mod.Index = FindMaxIndexLocked() + 1;
+            lock (LOCK) {
+                mod.Id = FindMaxIdLocked() + 1;
+                mod.Index = FindMaxIndexLocked() + 1;
+            }
         }
 
         private int FindMaxIdLocked() {
@@ -156,7 +157,9 @@ namespace MHW.Mod {
         }
 
         public List<ModInfo> GetModInstallInfos() {
-            return new List<ModInfo>(this.ModMap.Values);
+            lock (LOCK) {
+                return new List<ModInfo>(this.ModMap.Values);
+            }
         }
 
         public int GetModCount() {
@@ -167,8 +170,11 @@ namespace MHW.Mod {
             List<ModInfo> mods = new List<ModInfo>();
             lock (LOCK) {
                 foreach (var item in this.ModMap.Values) {
-                    if ((item == mod) && hasOwn) {
-                        mods.Add(item);
+                    if (item == mod) {
+                        if (hasOwn) {
+                            mods.Add(item);
+                        }
+                        continue;
                     }
                     if (onlyEnable && !item.Enable) {
                         continue;

@@ -55,7 +55,7 @@ namespace MHW.Mod {
                     writer.Write(Count);
                     writer.Write(Header2);
                     for (int i = 0; i < Count; i++) {
-                        var values = Encoding.Default.GetBytes(Items[i]);
+                        var values = Encoding.Default.GetBytes(Items[i] ?? "");
                         var value = new byte[256];
 
                         writer.Write(ITEM_HEAD);

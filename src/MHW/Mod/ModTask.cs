@@ -45,6 +45,7 @@ namespace MHW.Mod {
             lock (this) {
                 isDone = false;
                 isCancel = false;
+                LastError = null;
             }
             await Task.Run(() => {
                 Post(this.onStart);

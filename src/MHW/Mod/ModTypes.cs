@@ -47,7 +47,7 @@ namespace MHW.Mod {
             }
             String dstFile;
             if (String.IsNullOrEmpty(this.Destination)) {
-                dstFile = Path.Combine(dataDir, Path.GetFileName(src));
+                dstFile = Path.Combine(dataDir, this.Source.TrimStart('/', '\\'));
             } else {
                 dstFile = Path.Combine(dataDir, this.Destination.TrimStart('/', '\\'));
             }
@@ -59,7 +59,7 @@ namespace MHW.Mod {
             return Common.PathEx.MoveFile(src, dstFile);
         }
 
-        private static bool IsInsideDir(String baseDir, String path) {
+        internal static bool IsInsideDir(String baseDir, String path) {
             String root = Path.GetFullPath(String.IsNullOrEmpty(baseDir) ? "." : baseDir);
             if (!root.EndsWith(Path.DirectorySeparatorChar.ToString())) {
                 root += Path.DirectorySeparatorChar;

@@ -37,8 +37,6 @@ namespace MHW.Mod.Tasks
             var all = 100;
             OnProgress(progress, all, "解析需要复制文件");
             var files = Info.GetFiles(Mod);
-            //目录
-            all = files.Count;
             OnProgress(progress += 10, all, "复制文件中");
             var source_dir = Mod.TempDir;
 
@@ -62,6 +60,11 @@ namespace MHW.Mod.Tasks
                 {
                     var folder = (ModFolderItem)file;
                     var source_path = Path.Combine(source_dir, folder.Source);
+                    //源目录须在解压目录内
+                    if (!ModFileItem.IsInsideDir(source_dir, source_path + Path.DirectorySeparatorChar))
+                    {
+                        continue;
+                    }
                     foreach (var file_path in folder.MoveTo(source_path, dest_dir))
                     {
                         if (file_path.Length >= source_dir.Length)
@@ -75,7 +78,7 @@ namespace MHW.Mod.Tasks
                 {
                     var foldfer = (ModFileItem)file;
                     var path = Path.Combine(source_dir, foldfer.Source);
-                    if (foldfer.MoveTo(path, dest_dir))
+                    if (ModFileItem.IsInsideDir(source_dir, path) && foldfer.MoveTo(path, dest_dir))
                     {
                         Info.InstallFiles.Add(path.Substring(source_dir.Length + 1).WrapperPathSep());
                     }
