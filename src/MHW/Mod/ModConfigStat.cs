@@ -66,11 +66,14 @@ namespace MHW.Mod
                 }
 
                 // Plugins listed before the Required one were created before it was known.
-                foreach (var state in Plugins)
+                if (Required != null && !this.IsRequiredEnable())
                 {
-                    if (Required != null && state.Name != Required && !this.IsRequiredEnable())
+                    foreach (var state in Plugins)
                     {
-                        state.Enable = false;
+                        if (state.Name != Required)
+                        {
+                            state.Enable = false;
+                        }
                     }
                 }
             }
